@@ -33,6 +33,8 @@ namespace ElveMex.LanmeLix.WindowsApp.FreeMedicalSpellChecker
 
       public void LoadAdvertisements()
       {
+         // The strip starts hidden and so has no handle; Invoke in GetResponse needs one made here.
+         CreateHandle();
          var request = (HttpWebRequest)WebRequest.Create("http://services.example/ads/freeMedicalSpellChecker");
          request.Method = "GET";
          request.Accept = "application/xml";
@@ -132,8 +134,10 @@ namespace ElveMex.LanmeLix.WindowsApp.FreeMedicalSpellChecker
       {
          var request = WebRequest.Create(imageUrl);
          request.Method = "GET";
-         var response = (HttpWebResponse)request.GetResponse();
-         return response.StatusCode == HttpStatusCode.OK ? Image.FromStream(response.GetResponseStream()) : null;
+         // The response is closed so that its connection is freed for the next download; the
+         // Bitmap copy no longer needs the stream.
+         using (var response = (HttpWebResponse)request.GetResponse())
+            return response.StatusCode == HttpStatusCode.OK ? new Bitmap(Image.FromStream(response.GetResponseStream())) : null;
       }
 
       private void TimerOnTick(object sender, EventArgs e)

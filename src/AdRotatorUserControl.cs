@@ -68,8 +68,8 @@ namespace ElveMex.LanmeLix.WindowsApp.FreeMedicalSpellChecker
       }
 
       /// <summary>
-      /// Runs off the UI thread. Any network failure or non-OK status ends quietly, so the control
-      /// stays hidden.
+      /// Runs off the UI thread. Any network failure, non-OK status or unreadable list ends quietly,
+      /// so the control stays hidden.
       /// </summary>
       private void GetResponse(IAsyncResult ar)
       {
@@ -84,15 +84,27 @@ namespace ElveMex.LanmeLix.WindowsApp.FreeMedicalSpellChecker
             return;
          }
          if (response.StatusCode != HttpStatusCode.OK)
+         {
+            response.Close();
             return;
+         }
 
          XDocument xDocument;
-         using (var reader = new StreamReader(response.GetResponseStream()))
-         using (var xmlReader = XmlReader.Create(reader, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }))
-            xDocument = XDocument.Load(xmlReader);
-         // Each image is downloaded one at a time here, on the callback thread, before the array
-         // is assigned.
-         _advertisements = xDocument.Element("ArrayOfAdvertisement").Elements("Advertisement").Select(GetAdvertisement).ToArray();
+         try
+         {
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            using (var xmlReader = XmlReader.Create(reader, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }))
+               xDocument = XDocument.Load(xmlReader);
+            // Each image is downloaded one at a time here, on the callback thread, before the array
+            // is assigned.
+            _advertisements = xDocument.Element("ArrayOfAdvertisement").Elements("Advertisement").Select(GetAdvertisement).ToArray();
+         }
+         catch
+         {
+            // An exception escaping this worker thread would end the program, so a malformed list
+            // or a failed read ends only the load.
+            return;
+         }
          // With no ads, ShowAdvertisement never runs, so the timer never starts and the form never
          // shows the control.
          if (_advertisements.Length == 0)

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Windows.Forms;
 using Xunit;
 using static ElveMex.LanmeLix.WindowsApp.FreeMedicalSpellChecker.Tests.MainFormTests;
@@ -65,6 +66,39 @@ namespace ElveMex.LanmeLix.WindowsApp.FreeMedicalSpellChecker.Tests
             {
                WebRequest.DefaultWebProxy = null;
                service.Kill();
+            }
+         }
+      }
+
+      [Fact]
+      public void AnUnreadableAdListEndsOnlyTheLoadNotTheProgram()
+      {
+         // The test host lets exceptions on other threads pass, so the program runs on its own here.
+         var listener = new TcpListener(IPAddress.Loopback, 0);
+         listener.Start();
+         var startInfo = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FreeMedicalSpellChecker.exe")) { UseShellExecute = false };
+         startInfo.EnvironmentVariables["http_proxy"] = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+         using (var program = Process.Start(startInfo))
+         {
+            try
+            {
+               Assert.True(WaitUntil(() => listener.Pending(), 20000));
+               using (var client = listener.AcceptTcpClient())
+               using (var stream = client.GetStream())
+               {
+                  var reader = new StreamReader(stream);
+                  while (reader.ReadLine() != "") { }
+                  const string list = "<ArrayOfAdvertisement><Advertisement>";
+                  var answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + list.Length + "\r\n\r\n" + list);
+                  stream.Write(answer, 0, answer.Length);
+               }
+               Assert.False(program.WaitForExit(2000));
+            }
+            finally
+            {
+               if (!program.HasExited)
+                  program.Kill();
+               listener.Stop();
             }
          }
       }

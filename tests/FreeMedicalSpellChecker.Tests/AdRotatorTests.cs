@@ -87,7 +87,7 @@ namespace ElveMex.LanmeLix.WindowsApp.FreeMedicalSpellChecker.Tests
                using (var stream = client.GetStream())
                {
                   var reader = new StreamReader(stream);
-                  while (reader.ReadLine() != "") { }
+                  while (!string.IsNullOrEmpty(reader.ReadLine())) { }
                   const string list = "<ArrayOfAdvertisement><Advertisement>";
                   var answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + list.Length + "\r\n\r\n" + list);
                   stream.Write(answer, 0, answer.Length);

@@ -89,9 +89,9 @@ namespace ElveMex.LanmeLix.WindowsApp.FreeMedicalSpellChecker
             return;
          }
 
-         XDocument xDocument;
          try
          {
+            XDocument xDocument;
             using (var reader = new StreamReader(response.GetResponseStream()))
             using (var xmlReader = XmlReader.Create(reader, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }))
                xDocument = XDocument.Load(xmlReader);
